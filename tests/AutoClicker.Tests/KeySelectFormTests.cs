@@ -15,11 +15,8 @@ namespace AutoClicker.Tests
             public Control Label { get { return Controls["label1"]; } }
             public void Down(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
             public void Up(Keys key) { OnKeyUp(new KeyEventArgs(key)); }
-            public void Click(MouseButtons button)
-            {
-                OnMouseDown(new MouseEventArgs(button, 1, 0, 0, 0));
-                OnMouseUp(new MouseEventArgs(button, 1, 0, 0, 0));
-            }
+            public void Press(MouseButtons button) { OnMouseDown(new MouseEventArgs(button, 1, 0, 0, 0)); }
+            public void Release(MouseButtons button) { OnMouseUp(new MouseEventArgs(button, 1, 0, 0, 0)); }
         }
 
         static Driven NewForm(string language)
@@ -53,9 +50,10 @@ namespace AutoClicker.Tests
         {
             using (var form = NewForm("en"))
             {
-                form.Click(MouseButtons.None);
+                form.Press(MouseButtons.None);
                 Assert.Empty(form.PressedKeys);
-                form.Click(MouseButtons.Left);
+                form.Press(MouseButtons.Left);
+                form.Release(MouseButtons.Left);
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.Equal(new List<Keys> { Keys.LButton }, form.PressedKeys);
