@@ -189,6 +189,13 @@ namespace AutoClicker
                 throw new NullReferenceException("collection is null");
             }
             
+            // After Reset the file is gone and the dictionary is empty, so it is loaded first; this
+            // recreates the file that SaveValuesToFile reads.
+            if (!_loaded)
+            {
+                _loaded = true;
+                LoadValuesFromFile();
+            }
             foreach (SettingsPropertyValue value in collection)
             {
                 if (value == null)
@@ -269,7 +276,8 @@ namespace AutoClicker
         }
 
         /// <summary>
-        /// The file must already exist. LoadValuesFromFile creates it when it is missing.
+        /// The file must already exist. LoadValuesFromFile, which SetPropertyValues runs first when
+        /// nothing is loaded, creates it when it is missing.
         /// </summary>
         private void SaveValuesToFile()
         {

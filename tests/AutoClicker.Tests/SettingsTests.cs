@@ -30,6 +30,13 @@ namespace AutoClicker.Tests
             Assert.Empty(ConfigFiles);
             reread.Reload();
             Assert.Equal("en", reread.Language);
+
+            reread.Language = "fr";
+            ACSettingsProvider.Default.Reset();
+            reread.Save();
+            Assert.Equal("fr", new Settings().Language);
+            reread.Reload();
+            Assert.Equal("fr", reread.Language);
         }
     }
 }
