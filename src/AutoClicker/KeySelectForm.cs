@@ -76,6 +76,11 @@ namespace AutoClicker
 
         private void keyUp(Keys key)
         {
+            // Only releases of recorded keys count, so Keys.None or a key held before the dialog
+            // opened cannot end it.
+            if (!keysPressed.Contains(key))
+                return;
+
             numKeysDown--;
 
             // The dialog finishes once at most one key is still held. For Ctrl+A the count goes 1,
