@@ -213,15 +213,17 @@ namespace DalreMex {
                 DirectoryInfo tempDir = new DirectoryInfo(Path.GetFullPath(TEMP_DIR));
                 if (!tempDir.Exists) {
                     tempDir.Create();
-                    tempDir.Attributes &= FileAttributes.Hidden;
+                    tempDir.Attributes |= FileAttributes.Hidden;
                 }
 
                 // download files
                 for (int i = 0; i < files.Length; ++i)
                     if (!files[i].IsUpToDate()) {
                         changed = true;
-                        if (canceled || (!DownloadFile(files[i]) && !DownloadFile(files[i])))
-                            return;
+                        if (canceled || (!DownloadFile(files[i]) && !DownloadFile(files[i]))) {
+                            if (canceled) return;
+                            throw new WebException("Could not download " + files[i] + "!");
+                        }
 
                         string dir = Path.GetDirectoryName(files[i].LocalFileName);
                         if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
@@ -240,7 +242,7 @@ namespace DalreMex {
             }
         }
 
-        bool DownloadFile(ServerFileInfo file) {
+        bool DownloadFile(ServerFileInfo file, bool retry = true) {
             Stream responseStream = null;
             FileStream fstream = null;
 
@@ -310,7 +312,7 @@ namespace DalreMex {
             bool ret = file.IsUpToDate(file.TempFileName);
             if (!canceled && !ret) {
                 File.Delete(file.TempFileName);
-                return DownloadFile(file);
+                if (retry) return DownloadFile(file, false);
             }
 
             return ret;
@@ -333,7 +335,7 @@ namespace DalreMex {
         }
 
         void Application_ApplicationExit(object sender, EventArgs e) {
-            if (batchCommands != null) {
+            if (batchCommands != null && !canceled) {
                 if (restartApplication) {
                     batchCommands.Add(@"cd """ + Environment.CurrentDirectory + @"""");
                     batchCommands.Add(@"""" + Application.ExecutablePath + @""" -selfstart selfstart -updated updated");
