@@ -92,7 +92,7 @@ namespace SocialControls {
 
             if (DesignMode) {
                 if (bgImage == null)
-                    bgImage = ToolboxBitmapAttribute.GetImageFromResource(typeof(FacebookLikeButton), "Flattr16.bmp", false);
+                    bgImage = ToolboxBitmapAttribute.GetImageFromResource(typeof(FlattrButton), "Flattr16.bmp", false);
 
                 Point pt = (Point)(this.Size - bgImage.Size);
                 pt.X /= 2; pt.Y /= 2;
