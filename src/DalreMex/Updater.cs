@@ -1,4 +1,3 @@
-using DalreMex;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
